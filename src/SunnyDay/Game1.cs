@@ -1,7 +1,6 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 
@@ -28,6 +27,8 @@ namespace SunnyDay
         public Game1()
         {
             graphics = new GraphicsDeviceManager(this);
+            graphics.PreferredBackBufferWidth = Globals.SCREEN_WIDTH;
+            graphics.PreferredBackBufferHeight = Globals.SCREEN_HEIGHT;
             Globals.Iso = new IsoEngine();
             Content.RootDirectory = "Content";
         }

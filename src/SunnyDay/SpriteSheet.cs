@@ -195,10 +195,9 @@ namespace SunnyDay
             // Every call opens and closes its own batch. It must not be called while Globals.Batch
             // is already inside Begin/End.
             Globals.Batch.Begin(
-                SpriteBlendMode.AlphaBlend,
                 SpriteSortMode.Deferred,
-                SaveStateMode.SaveState,
-                Matrix.Identity
+                BlendState.AlphaBlend,
+                transformMatrix: Matrix.Identity
                     );
 
             Globals.Batch.Draw(
@@ -246,10 +245,9 @@ namespace SunnyDay
             scale2.Y = scale2.X;
 
             Globals.Batch.Begin(
-                additive ? SpriteBlendMode.Additive : SpriteBlendMode.AlphaBlend,
                 SpriteSortMode.Deferred,
-                SaveStateMode.SaveState,
-                transformation
+                additive ? BlendState.Additive : BlendState.AlphaBlend,
+                transformMatrix: transformation
                     );
 
             Globals.Batch.Draw(

@@ -12,16 +12,17 @@ namespace TalmeLix
     {
 
         /// <summary>
-        /// Packs the channels into ARGB order, alpha in the top byte and blue in the lowest. Each
-        /// float is scaled by 255 and cast to byte, so inputs are expected in 0..1; the byte cast
-        /// wraps rather than clamps values outside that range. For example, 1,0.5,0,1 packs to
-        /// 0xFF7F0000 + 0x7F00, which is 0xFF7F7F00 with red 255, green 127 and blue 0.
+        /// Packs the channels into ABGR order, alpha in the top byte and red in the lowest, as
+        /// Color holds them. Each float is scaled by 255 and cast to byte, so inputs are expected
+        /// in 0..1; the byte cast wraps rather than clamps values outside that range. For example,
+        /// 1,0.5,0,1 packs to 0xFF0000FF + 0x7F00, which is 0xFF007FFF with red 255, green 127 and
+        /// blue 0.
         /// </summary>
         public static void BuildColor(float red, float green, float blue, float alpha, ref Color dest)
         {
-            dest.PackedValue = (uint)((uint)((byte)(red * 255) << 16) +
+            dest.PackedValue = (uint)((uint)((byte)(blue * 255) << 16) +
                                ((byte)(green * 255) << 8) +
-                                (byte)(blue * 255) + ((((byte)(alpha * 255)) << 24)));
+                                (byte)(red * 255) + ((((byte)(alpha * 255)) << 24)));
         }
 
         /// <summary>
@@ -95,10 +96,10 @@ namespace TalmeLix
                 {
                     System.Drawing.Color color = btm.GetPixel(j, i);
                     // Rows are stored one after another, so pixel (j, i) goes to index i * width +
-                    // j. Channels are packed in ARGB order to match BuildColor.
-                    colors[i * btm.Width + j].PackedValue = (uint)((color.R * 65536) |
+                    // j. Channels are packed in ABGR order to match BuildColor.
+                    colors[i * btm.Width + j].PackedValue = (uint)((color.B * 65536) |
                                                                    (color.G * 256) |
-                                                                   (color.B) |
+                                                                   (color.R) |
                                                                    (color.A << 24));
                 }
             }
