@@ -19,6 +19,7 @@ namespace SunnyDay
         {
             string curTime = TimeToString(TimeSpan.FromMilliseconds(Globals.SoundTrack.Position));
             string duration = TimeToString(Globals.SoundTrack.Duration);
+            DrawText(new Vector2(Globals.SCREEN_WIDTH * 0.5f, 20.0f), curTime + " / " + duration);
         }
 
         /// <summary>
@@ -38,6 +39,7 @@ namespace SunnyDay
         {
 
             Vector2 screenPos = Globals.Iso.WorldToScreen(worldPos);
+            DrawText(screenPos, text);
         }
     }
 }

@@ -64,6 +64,9 @@ namespace SunnyDay
                 // The path advance scales with BPM, so movement follows the tempo.
                 PathPos += Globals.PlayerSpeedMultipler * Speed * currentBPM * (float)time.ElapsedGameTime.TotalSeconds;
                 TotalTime += Globals.PlayerSpeedMultipler * (float)time.ElapsedGameTime.TotalSeconds;
+                // Rewinding stops at the start of the path and of the song.
+                PathPos = Math.Max(0.0f, PathPos);
+                TotalTime = Math.Max(0.0f, TotalTime);
 
 
                 if (PathIdx > -1)
