@@ -22,7 +22,7 @@ namespace SunnyDay
         public static List<Cloud> Clouds = null;
 
         // how many clouds stand over the map and its overhang
-        const int NUM_CLOUDS = 12;
+        const int NUM_CLOUDS = 8;
         // world units per second of song time that the clouds drift
         static Vector2 Wind = new Vector2(0.4f, 0.15f);
 
