@@ -85,6 +85,7 @@ namespace SunnyDay.Tests
                 // beat 0.6 at half speed is 0.3 of the 8-frame loop
                 Assert.Equal(3, walker.happyInstance.CurrentCell);
                 Assert.Equal(3, walker.sadInstance.CurrentCell);
+                SpriteManager.Sound_onEvent(0, "BPM", new Dictionary<string, string> { { "BPM", "123" } });
             });
         }
 
