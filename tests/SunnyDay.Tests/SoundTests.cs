@@ -42,18 +42,18 @@ namespace SunnyDay.Tests
         [Fact]
         public void EventsFireInTimeOrderAndAgainAfterAScrubBack()
         {
-            string labels = Labels("0.15\t0.15\tB\n0.05\t0.05\tA:k=1\n0.10\t0.20\tR:x=2;y=3\n");
+            string labels = Labels("0.3\t0.3\tB\n0.1\t0.1\tA:k=1\n0.2\t0.4\tR:x=2;y=3\n");
             AnnotatedSound.AnnotatedSound sound = new AnnotatedSound.AnnotatedSound(Song, labels);
             Assert.Equal(120, (int)sound.Duration.TotalSeconds);
             sound.Play(true);
-            string[] all = { "A@0.05:[k, 1]", "+R@0.1:[x, 2],[y, 3]", "B@0.15", "-R@0.2:[x, 2],[y, 3]" };
-            Assert.Equal(all, PlayTo(sound, 250));
+            string[] all = { "A@0.1:[k, 1]", "+R@0.2:[x, 2],[y, 3]", "B@0.3", "-R@0.4:[x, 2],[y, 3]" };
+            Assert.Equal(all, PlayTo(sound, 450));
 
             sound.ScrubToTime(0.0f);
-            Assert.Equal(all, PlayTo(sound, 250));
+            Assert.Equal(all, PlayTo(sound, 450));
 
-            sound.ScrubToTime(0.17f);
-            Assert.Equal(new[] { "-R@0.2:[x, 2],[y, 3]" }, PlayTo(sound, 250));
+            sound.ScrubToTime(0.35f);
+            Assert.Equal(new[] { "-R@0.4:[x, 2],[y, 3]" }, PlayTo(sound, 450));
 
             sound.Pause();
             uint paused = sound.Position;
