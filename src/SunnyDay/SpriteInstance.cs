@@ -17,8 +17,9 @@ namespace SunnyDay
         public void SetAnimationPosition(float t)
         {
             // Maps a 0..1 fraction onto the full cycle length; e.g. 0.5 with a 4 s cycle gives 2
-            // s. Update(0) then walks the cells forward to match that time.
+            // s. Update(0) then walks the cells forward from the first one to match that time.
             m_timeAccumulator = t * Sheet.TotalAnimationLength;
+            m_cellIndex = 0;
             Update(0.0f);
         }
 
@@ -29,7 +30,7 @@ namespace SunnyDay
             // Cell n starts at n / fps seconds, so at 10 fps cell 3 is reached once more than 0.3
             // s has built up. Only forward steps are made; a smaller accumulator never moves the
             // cell back.
-            while (m_timeAccumulator > (1.0f / MySheet.GetPage(m_pageIndex).m_fps) * m_cellIndex)
+            while (m_timeAccumulator > (1.0f / MySheet.GetPage(m_pageIndex).m_fps) * (m_cellIndex + 1))
             {
                 m_cellIndex++;
 

@@ -82,9 +82,12 @@ namespace SunnyDay.Tests
                 Vector2 expected = Vector2.Lerp(walker.Path[2], walker.Path[3], 0.5f);
                 Assert.Equal(expected.X, walker.WorldPos.X, 3);
                 Assert.Equal(expected.Y, walker.WorldPos.Y, 3);
-                // beat 0.6 at half speed is 0.3 of the 8-frame loop
-                Assert.Equal(3, walker.happyInstance.CurrentCell);
-                Assert.Equal(3, walker.sadInstance.CurrentCell);
+                // beat 0.6 at half speed is 0.3 of the 8-frame loop, inside frame 2
+                Assert.Equal(2, walker.happyInstance.CurrentCell);
+                Assert.Equal(2, walker.sadInstance.CurrentCell);
+                // beat 2.3 starts the loop again: 0.15 of it is frame 1
+                walker.Update(Step(0), 2.3);
+                Assert.Equal(1, walker.happyInstance.CurrentCell);
                 SpriteManager.Sound_onEvent(0, "BPM", new Dictionary<string, string> { { "BPM", "123" } });
             });
         }
