@@ -5,6 +5,7 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Input;
 using System.IO;
+using System.Globalization;
 
 namespace SunnyDay
 {
@@ -302,7 +303,7 @@ namespace SunnyDay
                 bpmTime = lastTime;
                 try
                 {
-                    currentBPM = Convert.ToSingle(attributes["BPM"]);
+                    currentBPM = Convert.ToSingle(attributes["BPM"], CultureInfo.InvariantCulture);
                 }
                 catch { }
             }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using Microsoft.Xna.Framework;
@@ -104,8 +105,12 @@ namespace SunnyDay.Tests
                     SpriteManager.Update(Step(1.0));
                     return SpriteManager.Player.PathPos - before;
                 }
+                CultureInfo culture = CultureInfo.CurrentCulture;
                 try
                 {
+                    CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                    SpriteManager.Sound_onEvent(0, "BPM", new Dictionary<string, string> { { "BPM", "60.5" } });
+                    Assert.Equal(60.5f * Globals.PLAYER_BASE_SPEED, Advance(), 4);
                     SpriteManager.Sound_onEvent(0, "BPM", new Dictionary<string, string> { { "BPM", "60" } });
                     Assert.Equal(60 * Globals.PLAYER_BASE_SPEED, Advance(), 4);
                     SpriteManager.Sound_onEvent(0, "BPM", new Dictionary<string, string> { { "Other", "1" } });
@@ -115,6 +120,7 @@ namespace SunnyDay.Tests
                 }
                 finally
                 {
+                    CultureInfo.CurrentCulture = culture;
                     SpriteManager.Sound_onEvent(0, "BPM", new Dictionary<string, string> { { "BPM", "123" } });
                 }
             });
