@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 
 namespace AnnotatedSound
@@ -116,15 +117,19 @@ namespace AnnotatedSound
             Stop();
             ResyncPendingEvents(0);
             FMOD.RESULT result = mSystem.playSound(FMOD.CHANNELINDEX.FREE, mSound, false, ref mChannel);
+            if (result != FMOD.RESULT.OK)
+                throw new Exception("Failed to play sound");
             // The channel plays at zero volume, so its position, and therefore its events, still
             // move forward.
             if (silent)
                 mChannel.setVolume(0.0f);
-            if (result != FMOD.RESULT.OK)
-                throw new Exception("Failed to play sound");
         }
         public void Pause()
         {
+            // With no channel (before Play, or after Stop or the song's end) there is nothing to
+            // pause.
+            if (mChannel == null)
+                return;
             bool playing = false;
             FMOD.RESULT result = mChannel.isPlaying(ref playing);
             if (result != FMOD.RESULT.OK)
@@ -151,6 +156,8 @@ namespace AnnotatedSound
 
         public void Resume()
         {
+            if (mChannel == null)
+                return;
             bool playing = false;
             FMOD.RESULT result = mChannel.isPlaying(ref playing);
             if (result != FMOD.RESULT.OK)
@@ -232,15 +239,16 @@ namespace AnnotatedSound
         }
         private void LoadEvents(string eventFilename)
         {
-            StreamReader reader = new StreamReader(eventFilename);
+            using StreamReader reader = new StreamReader(eventFilename);
             string line = reader.ReadLine();
             while (line != null)
             {
-                // Each line holds begin seconds, end seconds and a name separated by tabs. A line
-                // with fewer than three fields, or with times that will not parse, throws.
+                // Each line holds begin seconds, end seconds and a name separated by tabs, the
+                // times with a '.' whatever the machine's locale. A line with fewer than three
+                // fields, or with times that will not parse, throws.
                 string[] parts = line.Split('\t');
-                double beginTime = double.Parse(parts[0]);
-                double endTime = double.Parse(parts[1]);
+                double beginTime = double.Parse(parts[0], CultureInfo.InvariantCulture);
+                double endTime = double.Parse(parts[1], CultureInfo.InvariantCulture);
                 string eventName = parts[2];
                 Dictionary<string, string> attributes = null;
                 if (mUseEventAttributes)

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Threading;
 using Xunit;
@@ -43,7 +44,11 @@ namespace SunnyDay.Tests
         public void EventsFireInTimeOrderAndAgainAfterAScrubBack()
         {
             string labels = Labels("0.3\t0.3\tB\n0.1\t0.1\tA:k=1\n0.2\t0.4\tR:x=2;y=3\n");
+            // the label times read the same where the locale writes a decimal comma
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
             AnnotatedSound.AnnotatedSound sound = new AnnotatedSound.AnnotatedSound(Song, labels);
+            CultureInfo.CurrentCulture = culture;
             Assert.Equal(120, (int)sound.Duration.TotalSeconds);
             sound.Play(true);
             string[] all = { "A@0.1:[k, 1]", "+R@0.2:[x, 2],[y, 3]", "B@0.3", "-R@0.4:[x, 2],[y, 3]" };
@@ -62,6 +67,9 @@ namespace SunnyDay.Tests
             sound.Resume();
             sound.Stop();
             Assert.Equal(0u, sound.Position);
+            // with no channel left, pausing and resuming do nothing
+            sound.Pause();
+            sound.Resume();
         }
 
         [Fact]
