@@ -145,9 +145,9 @@ namespace SunnyDay
             page.m_image = Globals.Content.Load<Texture2D>(name); // load the image that it uses
             page.m_horizontalCellCount = width;
             page.m_verticalCellCount = height;
-            // Uses the raw fps rather than the clamped value, and only the last page added sets
-            // the total length. For example, a 4x2 page at 8 fps gives 1 s.
-            m_totalAnimationLength =  (float)(width * height) / fps;
+            // Each page adds its cells at its own (clamped) rate to the total length. For example,
+            // a 4x2 page at 8 fps adds 1 s.
+            m_totalAnimationLength += (float)(width * height) / page.m_fps;
             m_pages.Add(page);    // add it to the sprite
         }
 
@@ -165,7 +165,7 @@ namespace SunnyDay
             page.m_image = TalmeLix.Utilities.BitmapToTex2D(file, Globals.Device); // load the image that it uses
             page.m_horizontalCellCount = width;
             page.m_verticalCellCount = height;
-            m_totalAnimationLength = (float)(width * height) / fps;
+            m_totalAnimationLength += (float)(width * height) / page.m_fps;
             m_pages.Add(page);    // add it to the sprite
         }
 

@@ -80,12 +80,12 @@ namespace TalmeLix
 
         /// <summary>
         /// Copies a file from disk pixel by pixel into a texture of the same size, which lets
-        /// images outside the content pipeline be used. The Bitmap is not disposed here. GetPixel
-        /// per pixel is slow, so this suits load time rather than per-frame use.
+        /// images outside the content pipeline be used. The Bitmap is disposed once it is read.
+        /// GetPixel per pixel is slow, so this suits load time rather than per-frame use.
         /// </summary>
         public static Texture2D BitmapToTex2D(String fileName, GraphicsDevice device)
         {
-            System.Drawing.Bitmap btm = new System.Drawing.Bitmap(fileName, true);
+            using System.Drawing.Bitmap btm = new System.Drawing.Bitmap(fileName, true);
             Color[] colors = new Color[btm.Height * btm.Width];
 
             int i, j;
