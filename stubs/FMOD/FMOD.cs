@@ -2,6 +2,7 @@
 // AnnotatedSound calls. It plays no sound (a device is not rebuilt): a channel keeps the song's
 // clock at real time, and a sound's length is read from the MP3 with NLayer.
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 
 namespace FMOD
@@ -52,6 +53,8 @@ namespace FMOD
 
     public class System
     {
+        private List<Channel> mChannels = new List<Channel>();
+
         public RESULT getVersion(ref uint version)
         {
             version = VERSION.number;
@@ -85,11 +88,16 @@ namespace FMOD
         public RESULT playSound(CHANNELINDEX channelid, Sound sound, bool paused, ref Channel channel)
         {
             channel = new Channel(sound.LengthMS, paused);
+            mChannels.Add(channel);
             return RESULT.OK;
         }
 
+        /// <summary>
+        /// Ends the channels that have played past their end, as the engine does on its update.
+        /// </summary>
         public RESULT update()
         {
+            mChannels.RemoveAll(channel => channel.EndIfPlayedOut());
             return RESULT.OK;
         }
     }
@@ -111,8 +119,9 @@ namespace FMOD
     }
 
     /// <summary>
-    /// The position is the position last set plus the real time played since; once it passes
-    /// the end, or after stop, the channel is gone and its calls answer ERR_INVALID_HANDLE.
+    /// The position is the position last set plus the real time played since, held at the end;
+    /// once System.update finds it there, or after stop, the channel is gone and its calls answer
+    /// ERR_INVALID_HANDLE.
     /// </summary>
     public class Channel
     {
@@ -129,9 +138,15 @@ namespace FMOD
                 mClock.Start();
         }
 
-        private double PositionMS { get { return mStartMS + mClock.Elapsed.TotalMilliseconds; } }
+        private double PositionMS { get { return Math.Min(mStartMS + mClock.Elapsed.TotalMilliseconds, mLengthMS); } }
 
-        private bool IsValid { get { return !mStopped && PositionMS < mLengthMS; } }
+        private bool IsValid { get { return !mStopped; } }
+
+        internal bool EndIfPlayedOut()
+        {
+            mStopped |= PositionMS >= mLengthMS;
+            return mStopped;
+        }
 
         public RESULT getPosition(ref uint position, TIMEUNIT postype)
         {

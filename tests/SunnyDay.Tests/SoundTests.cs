@@ -70,6 +70,14 @@ namespace SunnyDay.Tests
             // with no channel left, pausing and resuming do nothing
             sound.Pause();
             sound.Resume();
+
+            // a song played out is seen to end at the next Update, and reads 0 from then on
+            sound.Play(true);
+            sound.ScrubToTime(1000.0f);
+            Thread.Sleep(20);
+            Assert.Equal(sound.DurationMS, sound.Position);
+            sound.Update();
+            Assert.Equal(0u, sound.Position);
         }
 
         [Fact]
