@@ -57,7 +57,7 @@ namespace SunnyDay
 
             //load the background tiles
             CloudManager.LoadContent();
-            SoundManager.Initialize("Content/Sound/03 - Vib Ribbon - Vib Ribbon OST - Sunny Day.mp3", "Content/Sound/SunnyDayLabels.txt");
+            SoundManager.Initialize(Globals.SongFilename, Globals.SongLabelFilename);
             SpriteManager.LoadContent(Globals.Content);
             Globals.Iso.LoadContent();
         }

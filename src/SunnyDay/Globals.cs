@@ -19,10 +19,6 @@ namespace SunnyDay
 
         // the song and its annotations
         public static AnnotatedSound.AnnotatedSound SoundTrack;
-        /// <summary>
-        /// The song path is repeated as a literal in Game1.LoadContent, so changing it here alone
-        /// does not change what is loaded.
-        /// </summary>
         public const string SongFilename = "Content/Sound/03 - Vib Ribbon - Vib Ribbon OST - Sunny Day.mp3";
         public const string SongLabelFilename = "Content/Sound/SunnyDayLabels.txt";
 
