@@ -197,7 +197,7 @@ namespace AnnotatedSound
                     result = mChannel.getPosition(ref posMS, FMOD.TIMEUNIT.MS);
                     if (result != FMOD.RESULT.OK)
                         throw new Exception("Failed to determing playback position");
-                    EmitEvents((double)posMS * 0.001);
+                    EmitEvents(posMS * 0.001);
                 }
             }
         }

@@ -147,7 +147,7 @@ namespace SunnyDay
             page.m_verticalCellCount = height;
             // Each page adds its cells at its own (clamped) rate to the total length. For example,
             // a 4x2 page at 8 fps adds 1 s.
-            m_totalAnimationLength += (float)(width * height) / page.m_fps;
+            m_totalAnimationLength += width * height / page.m_fps;
             m_pages.Add(page);    // add it to the sprite
         }
 
@@ -165,7 +165,7 @@ namespace SunnyDay
             page.m_image = TalmeLix.Utilities.BitmapToTex2D(file, Globals.Device); // load the image that it uses
             page.m_horizontalCellCount = width;
             page.m_verticalCellCount = height;
-            m_totalAnimationLength += (float)(width * height) / page.m_fps;
+            m_totalAnimationLength += width * height / page.m_fps;
             m_pages.Add(page);    // add it to the sprite
         }
 
@@ -241,7 +241,7 @@ namespace SunnyDay
             Vector2 scale2 = new Vector2();
             // The diameter over the cell width gives a uniform scale; e.g. radius 16 on a 64-pixel
             // cell is 0.5. The scale argument then multiplies it further.
-            scale2.X = (radius * 2.0f) / (float)rect.Width;
+            scale2.X = (radius * 2.0f) / rect.Width;
             scale2.Y = scale2.X;
 
             Globals.Batch.Begin(

@@ -61,10 +61,10 @@ namespace TalmeLix
             // Each channel is clamped to 0..1 first, because BuildColor's byte cast would wrap
             // out-of-range values. For example, 1.2 would otherwise become a dark channel instead
             // of a full one. Alpha is always fully opaque.
-            float inr = (float)Math.Max(Math.Min(input.X, 1.0f), 0.0f);
-            float ing = (float)Math.Max(Math.Min(input.Y, 1.0f), 0.0f);
-            float inb = (float)Math.Max(Math.Min(input.Z, 1.0f), 0.0f);
-            TalmeLix.Utilities.BuildColor(inr, ing, inb, (float)1.0f, ref output);
+            float inr = Math.Max(Math.Min(input.X, 1.0f), 0.0f);
+            float ing = Math.Max(Math.Min(input.Y, 1.0f), 0.0f);
+            float inb = Math.Max(Math.Min(input.Z, 1.0f), 0.0f);
+            TalmeLix.Utilities.BuildColor(inr, ing, inb, 1.0f, ref output);
         }
         /// <summary>
         /// Creates a Color based on Vector3 so 1,0,0 is 255,0,0
@@ -192,10 +192,10 @@ namespace TalmeLix
 
             // A rising edge only: a held button is reported once, and only again after it is
             // released.
-            A = true && tA && !PreviousState.A;
-            B = true && tB && !PreviousState.B;
-            X = true && tX && !PreviousState.X;
-            Y = true && tY && !PreviousState.Y;
+            A = tA && !PreviousState.A;
+            B = tB && !PreviousState.B;
+            X = tX && !PreviousState.X;
+            Y = tY && !PreviousState.Y;
 
             // The raw held state is stored, not the edge, so the next call can detect a new press.
             PreviousState.A = tA;
@@ -233,10 +233,10 @@ namespace TalmeLix
             tLB |= Keyboard.GetState().IsKeyDown(Keys.LeftControl);
             tRB |= Keyboard.GetState().IsKeyDown(Keys.RightControl);
 
-            start = true && tStart && !PreviousState.Start;
-            back = true && tBack && !PreviousState.Back;
-            leftBumper = true && tLB && !PreviousState.LB;
-            rightBumper = true && tRB && !PreviousState.RB;
+            start = tStart && !PreviousState.Start;
+            back = tBack && !PreviousState.Back;
+            leftBumper = tLB && !PreviousState.LB;
+            rightBumper = tRB && !PreviousState.RB;
 
             PreviousState.Start = tStart;
             PreviousState.Back = tBack;
