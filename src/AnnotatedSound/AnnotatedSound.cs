@@ -149,9 +149,7 @@ namespace AnnotatedSound
         {
             // Seconds are turned into milliseconds and held within the song; e.g. 12.3456 s
             // becomes 12345 ms, and -2 s becomes 0.
-            uint result = (uint)System.Math.Min(System.Math.Max(0, timeInSec * 1000f), DurationMS - 1f);
-
-            Position = result;
+            Position = (uint)System.Math.Min(System.Math.Max(0, timeInSec * 1000f), DurationMS - 1f);
         }
 
         public void Resume()

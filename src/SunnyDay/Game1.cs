@@ -137,7 +137,7 @@ namespace SunnyDay
                 timeDirection = 2.0f;       // fast forward
             else if (keyState.IsKeyDown(Keys.R))
                 timeDirection = -1.0f;      // rewind
-            else if (Keyboard.GetState().IsKeyDown(Keys.Space))
+            else if (keyState.IsKeyDown(Keys.Space))
                 timeDirection = 0.0f;       // pause
 
 
@@ -147,12 +147,6 @@ namespace SunnyDay
             // - Skew the music -
             if (timeDirection != 1.0f)
             {
-                // work out how many seconds have been played
-                float time = (float) Globals.SoundTrack.Position * 0.001f;
-
-                // make it faster or slower, depending on the direction
-                time += timeDirection * Globals.PLAYER_BASE_SPEED;
-
                 // skew it 
                 Globals.SoundTrack.ScrubToTime(SpriteManager.Player.TotalTime);
             }

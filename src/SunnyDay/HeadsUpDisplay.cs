@@ -9,10 +9,9 @@ namespace SunnyDay
         {
             // Whole minutes are used, not the Minutes component, so an hour shows as 60:00.000
             // instead of wrapping.
-            string sval = ((int)span.TotalMinutes).ToString("D2")
-                        + ":" + span.Seconds.ToString("D2")
-                        + "." + span.Milliseconds.ToString("D3");
-            return sval;
+            return ((int)span.TotalMinutes).ToString("D2")
+                 + ":" + span.Seconds.ToString("D2")
+                 + "." + span.Milliseconds.ToString("D3");
         }
 
         public static void Draw(GameTime t)

@@ -112,7 +112,6 @@ namespace SunnyDay
         {
             SpriteSheet.SpritePage page = Sheet.GetPage(m_pageIndex);
             Rectangle rect = page.GetRect(m_cellIndex);
-            Rectangle cell = page.CellSize;
 
             // make these special center points pixel based
             center.X = (float)Math.Floor(center.X);

@@ -174,8 +174,7 @@ namespace SunnyDay
         /// </summary>
         public SpriteInstance CreateSprite()
         {
-            SpriteInstance ret = new SpriteInstance(this);
-            return ret;
+            return new SpriteInstance(this);
         }
 
         /// <summary>
@@ -185,7 +184,6 @@ namespace SunnyDay
         {
             // grab the corresponding sub-image
             Rectangle rect = m_pages[state.CurrentPage].GetRect(state.CurrentCell);
-            Rectangle cell = m_pages[state.CurrentPage].CellSize;
 
             // A zero origin puts the top-left of the cell at pos, and rotation turns around that
             // corner.
