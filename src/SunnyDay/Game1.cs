@@ -168,9 +168,6 @@ namespace SunnyDay
         /// <param name="gameTime">Provides a snapshot of timing values.</param>
         protected override void Draw(GameTime gameTime)
         {            
-            // Get the player's position in tile coordinates (this helps draw the grid of tiles at the right offset)
-            Vector3 playerPos = SpriteManager.GetPlayerPosition();
-
             // clear the screen and default the bkg color
             GraphicsDevice.Clear(wasShadowed ? Color.Navy : Color.CornflowerBlue);
 
