@@ -50,7 +50,7 @@ namespace SunnyDay
         public const int NUM_CLOUD_TEXTURES = 3;
         public const int NUM_TILE_TEXTURES = 16;
 
-        // immunition layering constants
+        // z layering constants
         public const int NUM_Z_LAYERS = 3;
 
 

@@ -77,17 +77,17 @@ namespace SunnyDay
                     // Path[3]. PathPos must stay below the last usable index, because Path[PathIdx
                     // + 1] is read.
                     PathIdx = (int)PathPos;
-                    Vector3 newFlowerPos = new Vector3(0, 0, 0);
-                    newFlowerPos.X = (Path[PathIdx].X + (Path[PathIdx + 1].X - Path[PathIdx].X) * ((PathPos - PathIdx)));
-                    newFlowerPos.Y = (Path[PathIdx].Y + (Path[PathIdx + 1].Y - Path[PathIdx].Y) * ((PathPos - PathIdx)));
+                    Vector3 newPos = Vector3.Zero;
+                    newPos.X = (Path[PathIdx].X + (Path[PathIdx + 1].X - Path[PathIdx].X) * ((PathPos - PathIdx)));
+                    newPos.Y = (Path[PathIdx].Y + (Path[PathIdx + 1].Y - Path[PathIdx].Y) * ((PathPos - PathIdx)));
                     flip = false;
                     // The sprite faces left when the new X is smaller than the previous one.
-                    if (newFlowerPos.X < WorldPos.X)
+                    if (newPos.X < WorldPos.X)
                     {
                         flip = true;
                     }
-                    WorldPos.X = newFlowerPos.X;
-                    WorldPos.Y = newFlowerPos.Y;
+                    WorldPos.X = newPos.X;
+                    WorldPos.Y = newPos.Y;
                 }
                 else
                 {
@@ -166,18 +166,18 @@ namespace SunnyDay
 
             // Adding the Player
             
-            Vector3 tinyWorldPos = Vector3.Zero;
+            Vector3 playerWorldPos = Vector3.Zero;
             Vector2 playerCenter = Vector2.Zero;
 
-            tinyWorldPos.X = 255.0f;
-            tinyWorldPos.Y = 0.0f;
+            playerWorldPos.X = 255.0f;
+            playerWorldPos.Y = 0.0f;
 
             playerCenter.X = HappySprite.sheetMap["player"].GetPage(0).GetRect(0).Width / 2.0f;
             // The pivot is set near the bottom of the first frame, 16 pixels up, so the player
             // stands on its tile instead of being centred.
             playerCenter.Y = HappySprite.sheetMap["player"].GetPage(0).GetRect(0).Height - 16;
 
-            Player = new HappySprite("player", "sadplayer", playerCenter, tinyWorldPos, 0.5f);
+            Player = new HappySprite("player", "sadplayer", playerCenter, playerWorldPos, 0.5f);
             Player.Speed = Globals.PLAYER_BASE_SPEED;
             Player.Path = Globals.Iso.PlayerPath;
             Player.PathIdx = 0;
@@ -188,11 +188,11 @@ namespace SunnyDay
 
         public static void addFlower(Vector3 worldPos)
         {
-            Vector2 playerCenter = Vector2.Zero;
-            playerCenter.X = HappySprite.sheetMap["sunflower"].GetPage(0).GetRect(0).Width / 2.0f;
-            playerCenter.Y = HappySprite.sheetMap["sunflower"].GetPage(0).GetRect(0).Height / 2.0f;
+            Vector2 flowerCenter = Vector2.Zero;
+            flowerCenter.X = HappySprite.sheetMap["sunflower"].GetPage(0).GetRect(0).Width / 2.0f;
+            flowerCenter.Y = HappySprite.sheetMap["sunflower"].GetPage(0).GetRect(0).Height / 2.0f;
 
-            HappySprite flower = new HappySprite("sunflower", "sadsunflower", playerCenter, worldPos, 1.0f);
+            HappySprite flower = new HappySprite("sunflower", "sadsunflower", flowerCenter, worldPos, 1.0f);
             SpriteList.Add(flower);
         }
 
@@ -200,15 +200,15 @@ namespace SunnyDay
 
         {
 
-            Vector2 playerCenter = Vector2.Zero;
+            Vector2 entityCenter = Vector2.Zero;
 
-            playerCenter.X = HappySprite.sheetMap[ent].GetPage(0).GetRect(0).Width / 2.0f;
+            entityCenter.X = HappySprite.sheetMap[ent].GetPage(0).GetRect(0).Width / 2.0f;
 
-            playerCenter.Y = HappySprite.sheetMap[ent].GetPage(0).GetRect(0).Height / 2.0f;
+            entityCenter.Y = HappySprite.sheetMap[ent].GetPage(0).GetRect(0).Height / 2.0f;
 
-            HappySprite flower = new HappySprite(ent, ent, playerCenter, worldPos, 1.0f);
+            HappySprite entity = new HappySprite(ent, ent, entityCenter, worldPos, 1.0f);
 
-            SpriteList.Add(flower);
+            SpriteList.Add(entity);
 
         }
         static private double lastTime = 0.0;
