@@ -30,7 +30,7 @@ namespace SunnyDay
             Globals.Batch.Begin();
             Vector2 textSize = Globals.DebugFont.MeasureString(text);
             screenPos -= (textSize * 0.5f);
-            Globals.Batch.DrawString(Globals.DebugFont, text, screenPos, Microsoft.Xna.Framework.Color.Red);
+            Globals.Batch.DrawString(Globals.DebugFont, text, screenPos, Color.Red);
             Globals.Batch.End();
         }
 

@@ -187,8 +187,8 @@ namespace SunnyDay
 
             // A zero origin puts the top-left of the cell at pos, and rotation turns around that
             // corner.
-            Vector2 center = new Vector2(0,0);
-            Vector2 scale = new Vector2(1.0f, 1.0f);
+            Vector2 center = Vector2.Zero;
+            Vector2 scale = Vector2.One;
 
             // Every call opens and closes its own batch. It must not be called while Globals.Batch
             // is already inside Begin/End.
