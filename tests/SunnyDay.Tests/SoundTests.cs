@@ -46,9 +46,16 @@ namespace SunnyDay.Tests
             string labels = Labels("0.3\t0.3\tB\n0.1\t0.1\tA:k=1\n0.2\t0.4\tR:x=2;y=3\n");
             // the label times read the same where the locale writes a decimal comma
             CultureInfo culture = CultureInfo.CurrentCulture;
-            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
-            AnnotatedSound.AnnotatedSound sound = new AnnotatedSound.AnnotatedSound(Song, labels);
-            CultureInfo.CurrentCulture = culture;
+            AnnotatedSound.AnnotatedSound sound;
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                sound = new AnnotatedSound.AnnotatedSound(Song, labels);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
             Assert.Equal(120, (int)sound.Duration.TotalSeconds);
             sound.Play(true);
             string[] all = { "A@0.1:[k, 1]", "+R@0.2:[x, 2],[y, 3]", "B@0.3", "-R@0.4:[x, 2],[y, 3]" };
